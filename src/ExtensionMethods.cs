@@ -99,6 +99,12 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             return (IARPropertyDescriptor)ppProt.ProvidedInterfaceTref;
         }
 
+        public static IPortInterface GetInterface(this IPortPrototype port)
+        {
+            // The interface the port of any kind is typed by, or null when it is not set.
+            return port.GetInterfaceDescriptor().GetValue as IPortInterface;
+        }
+
         public static void SetInterface(this IPortPrototype port, IPortInterface interf)
         {
             // The interface is cast to the reference type of the port kind, so passing an

@@ -1,12 +1,10 @@
 using torneTec.SystemDesk.DomainModel.AUTOSAR.GenericStructure.GeneralTemplateClasses;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Components;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Composition;
-using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemExtract;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.DataMapping;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.SignalPaths;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.SWmapping;
-using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.SystemElements;
 using torneTec.SystemDesk.DomainModel.EntityFoundation.Core;
 using torneTec.SystemDesk.DomainModel.EntityFoundation.EntityDescriptors;
 using System.Collections.Generic;

@@ -392,6 +392,48 @@ namespace torneTec.SystemDesk.Components.SystemExtract
         }
 
         /// <summary>
+        /// Try to remove the port references of a triggering, that belong to unwanted ecus, and the triggering itself.
+        /// </summary>
+        /// <param name="triggering">The triggering to check for.</param>
+        /// <param name="portRefs">The port references of the triggering.</param>
+        /// <param name="ecusToExport">The ecus, the ports should belong to in order to be saved.</param>
+        /// <param name="embrace">Marks the ecus of the remaining ports as needed.</param>
+        /// <returns><b>true</b> if the triggering was removed, otherwise <b>false</b>.</returns>
+        private bool TryRemoveCommPortsAndTriggering(torneTec.SystemDesk.DomainModel.EntityFoundation.Core.IBaseElement triggering, IList<Sf.ICommConnectorPort> portRefs, IList<Sf.IEcuInstance> ecusToExport, Action<Sf.IFibexElement> embrace)
+        {
+            // Set when at least one port reference was removed.
+            bool mustGo = false;
+            // Set when at least one port belongs to an exported ECU.
+            bool isImportant = false;
+
+            // Walks backwards by index, so unresolved references can be removed as well.
+            for (int i = portRefs.Count - 1; i >= 0; i--)
+            {
+                // A port belongs to the ECU that owns its communication connector.
+                var ecu = portRefs[i]?.Owner?.Owner as Sf.IEcuInstance;
+                if (ecu == null || !ecusToExport.Contains(ecu))
+                {
+                    portRefs.RemoveAt(i);
+                    mustGo = true;
+                }
+                else
+                {
+                    embrace(ecu);
+                    isImportant = true;
+                }
+            }
+
+            // Like the channel, the triggering goes only if some port was removed and none remains.
+            if (mustGo && !isImportant)
+            {
+                triggering.Delete();
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
         /// Categorizes SW components and software components to be exported or not according to their mappings.
         /// </summary>
         /// <param name="ecusToExport">Ecu instances to export</param>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTec.SystemDesk.Components.SystemExtract.Internal;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.GenericStructure.GeneralTemplateClasses;
-using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Communication.DataMapping;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Composition;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Composition.SwComponentPrototypeSubtypes;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Components;
@@ -13,7 +12,6 @@ using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.DataMapping;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.SystemSignal;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.VariableDataPrototypeInSystemInstanceRefSubtypes;
 using torneTec.SystemDesk.DomainModel.EntityFoundation.EntityDescriptors;
-using torneTec.SystemDesk.DomainModel.Scoping;
 
 namespace torneTec.SystemDesk.Components.SystemExtract {
     public partial class SystemExtractExporter

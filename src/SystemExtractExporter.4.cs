@@ -84,7 +84,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     }
 
                     var targetPortDescriptor = oldIref.GetTargetPortDescriptor();
-                    if (!WarningHelper.TargetIsMissingOrDeleted<IPortPrototype>(this.Sys, owner, context, targetPortDescriptor))
+                    if (!WarningHelper.TargetIsMissingOrDeleted(this.Sys, owner, context, targetPortDescriptor))
                     {
                         IPortPrototype referredPort = (IPortPrototype)targetPortDescriptor.GetValue;
                         // Port lookups are keyed by the path extended with the referenced context

@@ -196,6 +196,36 @@ namespace torneTec.SystemDesk.Components.SystemExtract
         }
 
 
+        /// <summary>
+        /// Checks whether the possibly reduced interfaces of an assembly connector still fit: every data element of the
+        /// requester side must have its provider, by name or through the connector's interface mapping. The mapping
+        /// refers to the data elements of the original interfaces, so it is applied to those and matched by name.
+        /// </summary>
+        private bool IsAssemlbyCompatible(IAssemblySwConnector replacedConn,
+                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface origSrcIntf,
+                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface origSnkIntf,
+                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface srcIntf,
+                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface snkIntf)
+        {
+            var srcNames = new HashSet<string>(srcIntf.DataElements.Select(elem => elem.ShortName.Value));
+            var providedNames = new HashSet<string>(srcNames);
+            var mapping = replacedConn.MappingRef.Value as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.IVariableAndParameterInterfaceMapping;
+            if (mapping != null && !mapping.IsDeleted && origSrcIntf != null && origSnkIntf != null)
+            {
+                // A provided element reaches the requester under the name it is mapped to.
+                ApplyPortInterfaceMapping(mapping, origSrcIntf, origSnkIntf, null, (from, to) =>
+                {
+                    if (srcNames.Contains(from))
+                    {
+                        providedNames.Add(to);
+                    }
+                });
+            }
+
+            return snkIntf.DataElements.All(elem => providedNames.Contains(elem.ShortName.Value));
+        }
+
+
         private void UpdateCurrentDataElements(IDictionary<string, Tuple<string, ISet<IDataMapping>>?> currentDataElements,
                                        IRootSwCompositionPrototype swa, IList<ISwComponentPrototype> portPath, IPortPrototype port)
         {

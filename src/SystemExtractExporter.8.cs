@@ -1,21 +1,11 @@
-using torneTec.SystemDesk.DialogManager;
-using torneTec.SystemDesk.ModelManagement;
-using torneTec.SystemDesk.Packages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using ms = torneTec.SystemDesk.DomainModel;
-using About = torneTec.Helpers.About;
 using Ar = torneTec.SystemDesk.DomainModel.AUTOSAR;
-using Autosar = torneTec.SystemDesk.Autosar;
 using System.Windows;
 using torneTec.SystemDesk;
 using torneTec.SystemDesk.GuiFoundation;
-using PackageFileHelper = torneTec.SystemDesk.Packages.PackageFileHelper;
-using IPackageFile = torneTec.SystemDesk.Packages.IPackageFile;
-using torneTec.SystemDesk.GuiFoundation.Dialogs.MultiStepFileDialog;
-using torneTec.SystemDesk.AutosarSerializer;
-using ModelManager = torneTec.SystemDesk.ModelManagement.ModelManager;
 using torneTec.SystemDesk.Components.SystemExtract.Internal;
 
 namespace torneTec.SystemDesk.Components.SystemExtract

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Input;
 using DialogManagerComponentAccess = torneTec.SystemDesk.Components.DialogManager.DialogManagerComponentAccess;
 using torneTec.SystemDesk.Components.SystemExtract.Internal;
+using torneTec.SystemDesk.Components.AutosarSerializer.ExportedTypes;
 using torneTec.SystemDesk.Components.SystemExtract.Properties;
 using torneTec.SystemDesk.GuiFoundation.Helper;
 using torneTec.SystemDesk.GuiFoundation.Helper.Dialogs;

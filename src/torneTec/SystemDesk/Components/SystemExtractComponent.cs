@@ -1,6 +1,7 @@
 namespace torneTec.SystemDesk.Components;
 using torneTec.SystemDesk.ComponentFoundation;
 using torneTec.SystemDesk.Components.SystemExtract;
+using torneTec.SystemDesk.Components.SystemExtract.ExportedTypes;
 
 /// <summary>
 /// Registers the system extract feature by creating its part and publishing it under the
