@@ -240,7 +240,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             public void Add(IEnumerable<ISwComponentPrototype> list, IList<T> value)
             {
                 // Copies the sequence into a new list that the dictionary owns as its key.
-                Add(new List<ISwComponentPrototype>(list), value);
+                base.Add(new List<ISwComponentPrototype>(list), value);
             }
 
             private class DescendingListCountComparer : IComparer<IList<ISwComponentPrototype>>

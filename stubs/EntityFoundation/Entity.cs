@@ -215,6 +215,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
 
 namespace torneTec.SystemDesk.DomainModel.EntityFoundation
 {
+    using System.Linq;
     using torneTec.SystemDesk.DomainModel.EntityFoundation.Core;
     using torneTec.SystemDesk.DomainModel.EntityFoundation.EntityDescriptors;
 
@@ -232,6 +233,10 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation
 
         public ValueDescriptor<string> Name { get; } = new ValueDescriptor<string>();
         public IBaseElement Root { get; }
+
+        /// <summary>The element with the given AUTOSAR path, or null.</summary>
+        public IBaseElement FindByPath(string path) =>
+            ((Entity)Root).SelfAndDescendants().FirstOrDefault(e => e is Entity.IHasShortName && e.AUTOSARPathName == path);
         internal bool IsResolveDelayed => delayDepth > 0;
 
         /// <summary>While open, deleted targets are not reported as deleted.</summary>
