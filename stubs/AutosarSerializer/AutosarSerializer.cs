@@ -47,7 +47,7 @@ namespace torneTec.SystemDesk.Components.AutosarSerializer.ExportedTypes
 
         public IList<ArSchemas> GetSupportedExportSchemas() => new[] { ArSchemas.AUTOSAR_4_4_0, ArSchemas.AUTOSAR_4_3_0, ArSchemas.AUTOSAR_4_0_3 };
 
-        public string GetSchemaName(ArSchemas schema) => schema.ToString().Replace("_", " ").Replace(" ", ".").Replace("AUTOSAR.", "AUTOSAR ");
+        public string GetSchemaName(ArSchemas schema) => "AUTOSAR " + schema.ToString().Substring("AUTOSAR_".Length).Replace('_', '.');
 
         public ArSchemas ParseSchemaString(string name) =>
             Enum.GetValues<ArSchemas>().First(schema => GetSchemaName(schema) == name);

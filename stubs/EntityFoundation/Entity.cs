@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using torneTec.SystemDesk.Core;
 using torneTec.SystemDesk.DomainModel.EntityFoundation.EntityDescriptors;
 using torneTec.SystemDesk.Entities.EntityFoundation.Core;
 
@@ -118,6 +119,8 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation.Core
         /// <summary>The XML tag of a class or property name: EcuInstance -> ECU-INSTANCE.</summary>
         public static string TagOf(Type type) => TagOf(type.Name);
 
+        public override string ToString() => AUTOSARPathName;
+
         public static string TagOf(string name) => Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])", "-").ToUpperInvariant();
     }
 
@@ -163,7 +166,6 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation.Core
 
 namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
 {
-    using torneTec.SystemDesk.DomainModel.EntityFoundation;
     using torneTec.SystemDesk.DomainModel.EntityFoundation.Core;
 
     /// <summary>Original -> copy of every element of a deep copy.</summary>
@@ -250,17 +252,5 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation
     public static class ProjectExtensions
     {
         public static Project GetProject(this IBaseElement element) => ((Entity)((Entity)element).RootAutosar).Project;
-    }
-
-    public sealed class Scope : IDisposable
-    {
-        Action onDispose;
-        public Scope(Action onDispose) => this.onDispose = onDispose;
-
-        public void Dispose()
-        {
-            onDispose?.Invoke();
-            onDispose = null;
-        }
     }
 }

@@ -2,8 +2,6 @@
 
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,311 +16,116 @@ namespace torneTec.SystemDesk.Components.DialogManager;
 public class ConsoleDialogManager : IDialogManager
 {
     // Base view model members that are not shown.
-    private static readonly HashSet<string> Hidden = new HashSet<string>
+    private static readonly string[] Hidden =
     {
-        "OkCommand", "DialogTitle", "MainModuleNumber", "SubModuleNumber", "ContextId",
-        "DialogWidth", "DialogMinWidth", "DialogHeight",
+        "OkCommand", "DialogTitle", "MainModuleNumber", "SubModuleNumber", "ContextId", "DialogWidth", "DialogMinWidth", "DialogHeight",
     };
 
-    // Input: "Property=value", "ListProperty N" (toggles IsSelected of item N), a command name, "ok", "cancel".
+    // Reads lines: "Property=value" sets a property, "ListProperty N" toggles item N, a command's name runs it,
+    // "ok" closes with true when the OK command can execute, "cancel" or the end of input closes with false.
     public bool? ShowDialog(BaseViewModel viewModel)
     {
-        if (viewModel == null)
-        {
-            throw new ArgumentNullException(nameof(viewModel));
-        }
-
-        string title = viewModel.DialogTitle;
-        Console.WriteLine($"== {(string.IsNullOrEmpty(title) ? viewModel.GetType().Name : title)} ==");
+        Console.WriteLine($"== {viewModel.DialogTitle} ==");
         WriteState(viewModel);
-        while (true)
+        for (string line; (line = Console.In.ReadLine()?.Trim()) != null;)
         {
-            string line = Console.In.ReadLine();
-            if (line == null)
-            {
-                Console.WriteLine("(end of input: cancel)");
-                return false;
-            }
-
-            string input = line.Trim();
-            if (input.Length == 0)
-            {
-                continue;
-            }
-
-            if (input.Equals("cancel", StringComparison.OrdinalIgnoreCase))
+            string[] words = line.Split('=', ' ');
+            PropertyInfo property = Properties(viewModel).FirstOrDefault(p => p.Name == words[0].Trim());
+            object value = property?.GetValue(viewModel);
+            if (line == "cancel")
             {
                 return false;
             }
-
-            if (input.Equals("ok", StringComparison.OrdinalIgnoreCase))
+            if (line == "ok")
             {
                 if (viewModel.OkCommand.CanExecute(null))
                 {
                     return true;
                 }
-
                 Console.WriteLine("OK not possible: the input is not complete or not valid");
                 continue;
             }
-
-            bool changed;
-            int equals = line.IndexOf('=');
-            string[] words = input.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (equals > 0)
+            if (property?.SetMethod?.IsPublic == true && line.Contains('='))
             {
-                changed = SetProperty(viewModel, line.Substring(0, equals).Trim(), line.Substring(equals + 1));
+                string text = line.Substring(line.IndexOf('=') + 1);
+                property.SetValue(viewModel, property.PropertyType == typeof(bool) ? bool.Parse(text) : text);
             }
-            else if (words.Length == 2 && int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index))
+            else if (value is ICommand command && words.Length == 1)
             {
-                changed = ToggleItem(viewModel, words[0], index);
+                command.Execute(null);
             }
-            else if (words.Length == 1)
+            else if (value is IEnumerable items && words.Length == 2 && int.TryParse(words[1], out int index)
+                && items.Cast<object>().ElementAtOrDefault(index - 1) is object item)
             {
-                changed = RunCommand(viewModel, words[0]);
+                PropertyInfo selected = item.GetType().GetProperty("IsSelected");
+                selected.SetValue(item, !(bool)selected.GetValue(item));
             }
             else
             {
-                Console.WriteLine($"Unknown input '{input}'. Use Property=value, ListProperty N, a command name, ok or cancel.");
-                changed = false;
+                Console.WriteLine($"Not understood: '{line}'. Use Property=value, ListProperty N, a command's name, ok or cancel.");
+                continue;
             }
-
-            if (changed)
-            {
-                WriteState(viewModel);
-            }
+            WriteState(viewModel);
         }
+        return false;
     }
 
+    // Asks for a file name; an empty line or the end of input cancels.
     public SaveFileDialogResult ShowSaveFileDialog(PersistentFileDialogCategories category, SaveFileDialogConfiguration configuration)
     {
-        SaveFileDialogConfiguration config = configuration ?? new SaveFileDialogConfiguration();
         Console.WriteLine("Save file name:");
         string name = Console.In.ReadLine()?.Trim();
         if (string.IsNullOrEmpty(name))
         {
-            return new SaveFileDialogResult { Result = false };
+            return new SaveFileDialogResult();
         }
-
-        if (config.AddExtension && !string.IsNullOrEmpty(config.DefaultExt) && !Path.HasExtension(name))
+        if (configuration.AddExtension && !Path.HasExtension(name))
         {
-            name += config.DefaultExt.StartsWith(".", StringComparison.Ordinal) ? config.DefaultExt : "." + config.DefaultExt;
+            name += configuration.DefaultExt;
         }
-
-        if (!Path.IsPathRooted(name) && !string.IsNullOrEmpty(config.InitialDirectory))
+        name = Path.GetFullPath(name, string.IsNullOrEmpty(configuration.InitialDirectory) ? Directory.GetCurrentDirectory() : configuration.InitialDirectory);
+        if (configuration.CheckPathExists && !Directory.Exists(Path.GetDirectoryName(name)))
         {
-            name = Path.Combine(config.InitialDirectory, name);
+            Console.WriteLine($"The folder of '{name}' does not exist.");
+            return new SaveFileDialogResult();
         }
-
-        string fullName = Path.GetFullPath(name);
-        string folder = Path.GetDirectoryName(fullName);
-        if (config.CheckPathExists && !string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
-        {
-            Console.WriteLine($"The folder '{folder}' does not exist.");
-            return new SaveFileDialogResult { Result = false };
-        }
-
-        return new SaveFileDialogResult { Result = true, FileName = fullName };
+        return new SaveFileDialogResult { Result = true, FileName = name };
     }
 
+    private static PropertyInfo[] Properties(BaseViewModel viewModel) =>
+        viewModel.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && !Hidden.Contains(p.Name)).ToArray();
+
+    // Lists the properties; collections of items with Name and IsSelected as numbered items, commands by name.
     private static void WriteState(BaseViewModel viewModel)
     {
-        foreach (PropertyInfo property in VisibleProperties(viewModel.GetType()))
+        foreach (PropertyInfo property in Properties(viewModel))
         {
-            object value;
-            try
-            {
-                value = property.GetValue(viewModel);
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine($"{property.Name} = <error: {Inner(ex).Message}>");
-                continue;
-            }
-
-            if (typeof(ICommand).IsAssignableFrom(property.PropertyType) || value is ICommand)
+            object value = property.GetValue(viewModel);
+            if (value is ICommand)
             {
                 Console.WriteLine($"command: {property.Name}");
             }
-            else if (value is IEnumerable collection && !(value is string))
+            else if (value is IEnumerable items && value is not string)
             {
-                List<object> items = collection.Cast<object>().ToList();
-                if (items.Count > 0 && items.All(IsSelectable))
+                object[] list = items.Cast<object>().ToArray();
+                if (list.Length > 0 && list[0].GetType().GetProperty("IsSelected") is PropertyInfo selected)
                 {
                     Console.WriteLine($"{property.Name}:");
-                    for (int i = 0; i < items.Count; i++)
+                    for (int i = 0; i < list.Length; i++)
                     {
-                        string mark = Equals(FindProperty(items[i].GetType(), "IsSelected").GetValue(items[i]), true) ? "x" : " ";
-                        Console.WriteLine($"  {i + 1} [{mark}] {Text(FindProperty(items[i].GetType(), "Name").GetValue(items[i]))}");
+                        string mark = (bool)selected.GetValue(list[i]) ? "x" : " ";
+                        Console.WriteLine($"  {i + 1} [{mark}] {list[i].GetType().GetProperty("Name").GetValue(list[i])}");
                     }
                 }
                 else
                 {
-                    Console.WriteLine($"{property.Name} = {(items.Count == 0 ? "(empty)" : string.Join(", ", items.Select(Text)))}");
+                    Console.WriteLine($"{property.Name} = {string.Join(", ", list)}");
                 }
             }
             else
             {
-                Console.WriteLine($"{property.Name} = {Text(value)}");
+                Console.WriteLine($"{property.Name} = {value}");
             }
         }
     }
-
-    private static bool SetProperty(BaseViewModel viewModel, string name, string text)
-    {
-        PropertyInfo property = FindProperty(viewModel.GetType(), name);
-        if (property == null)
-        {
-            Console.WriteLine($"Unknown property '{name}'.");
-            return false;
-        }
-
-        if (property.SetMethod == null || !property.SetMethod.IsPublic)
-        {
-            Console.WriteLine($"Property '{property.Name}' is read-only.");
-            return false;
-        }
-
-        object value;
-        try
-        {
-            value = ConvertText(text, property.PropertyType);
-        }
-        catch (Exception ex)
-        {
-            Console.WriteLine($"'{text}' is not a valid {property.PropertyType.Name} for {property.Name}: {ex.Message}");
-            return false;
-        }
-
-        try
-        {
-            property.SetValue(viewModel, value);
-            return true;
-        }
-        catch (Exception ex)
-        {
-            Console.WriteLine($"Setting {property.Name} failed: {Inner(ex).Message}");
-            return false;
-        }
-    }
-
-    private static bool ToggleItem(BaseViewModel viewModel, string name, int index)
-    {
-        PropertyInfo property = VisibleProperties(viewModel.GetType()).FirstOrDefault(p => Matches(p, name));
-        if (property == null)
-        {
-            Console.WriteLine($"Unknown property '{name}'.");
-            return false;
-        }
-
-        if (!(property.GetValue(viewModel) is IEnumerable collection) || property.PropertyType == typeof(string))
-        {
-            Console.WriteLine($"'{property.Name}' is not a list.");
-            return false;
-        }
-
-        List<object> items = collection.Cast<object>().ToList();
-        if (index < 1 || index > items.Count)
-        {
-            Console.WriteLine($"'{property.Name}' has no item {index} (it has {items.Count}).");
-            return false;
-        }
-
-        object item = items[index - 1];
-        PropertyInfo selected = item == null ? null : FindProperty(item.GetType(), "IsSelected");
-        if (selected == null || !selected.CanRead || selected.SetMethod == null || !selected.SetMethod.IsPublic
-            || (selected.PropertyType != typeof(bool) && selected.PropertyType != typeof(bool?)))
-        {
-            Console.WriteLine($"Item {index} of '{property.Name}' cannot be selected.");
-            return false;
-        }
-
-        try
-        {
-            selected.SetValue(item, !Equals(selected.GetValue(item), true));
-            return true;
-        }
-        catch (Exception ex)
-        {
-            Console.WriteLine($"Selecting item {index} of '{property.Name}' failed: {Inner(ex).Message}");
-            return false;
-        }
-    }
-
-    private static bool RunCommand(BaseViewModel viewModel, string name)
-    {
-        PropertyInfo property = VisibleProperties(viewModel.GetType()).FirstOrDefault(p => Matches(p, name));
-        if (property == null || !(property.GetValue(viewModel) is ICommand command))
-        {
-            Console.WriteLine($"Unknown input '{name}'. Use Property=value, ListProperty N, a command name, ok or cancel.");
-            return false;
-        }
-
-        if (!command.CanExecute(null))
-        {
-            Console.WriteLine($"Command '{property.Name}' cannot run now.");
-            return false;
-        }
-
-        try
-        {
-            command.Execute(null);
-            return true;
-        }
-        catch (Exception ex)
-        {
-            Console.WriteLine($"Command '{property.Name}' failed: {Inner(ex).Message}");
-            return false;
-        }
-    }
-
-    private static IEnumerable<PropertyInfo> VisibleProperties(Type type)
-        => type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.CanRead && p.GetMethod.IsPublic && p.GetIndexParameters().Length == 0 && !Hidden.Contains(p.Name));
-
-    // The public instance property of that name; an exact match wins over one that differs only in case.
-    private static PropertyInfo FindProperty(Type type, string name)
-    {
-        PropertyInfo[] properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.GetIndexParameters().Length == 0 && Matches(p, name)).ToArray();
-        return properties.FirstOrDefault(p => p.Name == name) ?? properties.FirstOrDefault();
-    }
-
-    private static bool Matches(PropertyInfo property, string name)
-        => string.Equals(property.Name, name, StringComparison.OrdinalIgnoreCase);
-
-    private static bool IsSelectable(object item)
-        => item != null && FindProperty(item.GetType(), "Name")?.CanRead == true && FindProperty(item.GetType(), "IsSelected")?.CanRead == true;
-
-    private static object ConvertText(string text, Type type)
-    {
-        Type underlying = Nullable.GetUnderlyingType(type);
-        Type target = underlying ?? type;
-        if (target == typeof(string) || target == typeof(object))
-        {
-            return text;
-        }
-
-        string trimmed = text.Trim();
-        if (underlying != null && trimmed.Length == 0)
-        {
-            return null;
-        }
-
-        if (target == typeof(bool))
-        {
-            return bool.Parse(trimmed);
-        }
-
-        if (target.IsEnum)
-        {
-            return Enum.Parse(target, trimmed, true);
-        }
-
-        return Convert.ChangeType(trimmed, target, CultureInfo.InvariantCulture);
-    }
-
-    private static string Text(object value) => value == null ? "(null)" : Convert.ToString(value, CultureInfo.InvariantCulture);
-
-    private static Exception Inner(Exception ex) => ex is TargetInvocationException tie && tie.InnerException != null ? tie.InnerException : ex;
 }

@@ -10,7 +10,7 @@ namespace torneTec.SystemDesk.Core
     {
         // A plain scope: there is no model to change.
         public static IDisposable CreateTransaction(string name, string text, UserTransactionType type, bool silent = false)
-            => new EmptyScope();
+            => new Scope(null);
     }
 
     public static class SettingsManager
@@ -30,10 +30,17 @@ namespace torneTec.SystemDesk.Core
         }
     }
 
-    internal sealed class EmptyScope : IDisposable
+    /// <summary>A disposable scope that runs an action, if any, when it ends.</summary>
+    public sealed class Scope : IDisposable
     {
+        private Action onDispose;
+
+        public Scope(Action onDispose) => this.onDispose = onDispose;
+
         public void Dispose()
         {
+            onDispose?.Invoke();
+            onDispose = null;
         }
     }
 }
@@ -42,6 +49,6 @@ namespace torneTec.SystemDesk.Core.UndoRedo
 {
     public static class UndoRedoManager
     {
-        public static IDisposable IgnoreUndoRedoTracking() => new EmptyScope();
+        public static IDisposable IgnoreUndoRedoTracking() => new Scope(null);
     }
 }
