@@ -38,20 +38,23 @@ namespace SystemExtract.Tests
         public static string NewPath(string name = "extract") => Path.Combine(Folder, name + "-" + Guid.NewGuid().ToString("N")[..8]);
 
         /// <summary>Writes the demo model with the given text replacements to a new file.</summary>
-        public static string DemoFile(params (string From, string To)[] edits)
+        public static string DemoFile(params (string From, string To)[] edits) => ModelFile("Demo.arxml", edits);
+
+        /// <summary>Writes a model with the given text replacements to a new file.</summary>
+        public static string ModelFile(string model, params (string From, string To)[] edits)
         {
-            var text = File.ReadAllText("Demo.arxml");
+            var text = File.ReadAllText(model);
             foreach (var (from, to) in edits)
             {
                 Assert.Contains(from, text);
                 text = text.Replace(from, to);
             }
-            var file = NewPath("Demo") + ".arxml";
+            var file = NewPath("Model") + ".arxml";
             File.WriteAllText(file, text);
             return file;
         }
 
-        public static ISystem Load(string file) => (ISystem)Serializer.Import(file).FindByPath("/Demo/DemoSystem");
+        public static ISystem Load(string file, string system = "/Demo/DemoSystem") => (ISystem)Serializer.Import(file).FindByPath(system);
 
         public static ISystem LoadDemo(params (string From, string To)[] edits) => Load(DemoFile(edits));
 

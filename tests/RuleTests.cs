@@ -187,6 +187,23 @@ namespace SystemExtract.Tests
         }
 
         [Fact]
+        public void AnAssemblyIsReroutedWhenItsProviderLostWhatTheRequesterUses()
+        {
+            const string displayInterface = "<REQUIRED-INTERFACE-TREF DEST=\"SENDER-RECEIVER-INTERFACE\">/Nested/SpeedAndTemperature<";
+            var rerouted = ExtractEcu1(Load(ModelFile("Data/Nested.arxml"), "/Nested/NestedSystem"));
+            var kept = ExtractEcu1(Load(ModelFile("Data/Nested.arxml", (displayInterface, displayInterface.Replace("SpeedAndTemperature", "Speed"))), "/Nested/NestedSystem"));
+
+            // Without Thermo the outer port of Sensors provides only what Sensor does.
+            var reduced = Element(Element(rerouted, "AR-PACKAGE", "SystemExtract"), "SENDER-RECEIVER-INTERFACE", "SpeedAndTemperature");
+            Assert.Equal(new[] { "Speed" }, Names(reduced, "VARIABLE-DATA-PROTOTYPE"));
+            var vehicle = Element(rerouted, "COMPOSITION-SW-COMPONENT-TYPE", "Vehicle");
+            Assert.Empty(vehicle.Descendants("ASSEMBLY-SW-CONNECTOR"));
+            Assert.Equal(new[] { "/Nested/SystemExtract/Vehicle/In", "/Nested/SystemExtract/Vehicle/Out" }, Refs(vehicle, "OUTER-PORT-REF").OrderBy(r => r));
+            // A requester that needs only what is left stays connected.
+            Assert.Equal(new[] { "Wire" }, Names(Element(kept, "COMPOSITION-SW-COMPONENT-TYPE", "Vehicle"), "ASSEMBLY-SW-CONNECTOR"));
+        }
+
+        [Fact]
         public void MappingsAndConstraintsOfRemovedComponentsAreRemoved()
         {
             var displaySignal = $"<VARIABLE-DATA-PROTOTYPE-IN-SYSTEM-INSTANCE-REF>{RootRef}<CONTEXT-COMPONENT-REF DEST=\"SW-COMPONENT-PROTOTYPE\">/Demo/Vehicle/Display</CONTEXT-COMPONENT-REF>" +
