@@ -73,12 +73,12 @@ namespace SystemExtract.Tests
 
             var output = WithConsole(
                 $"FilePath={Folder}/missing/extract\nok\n" +
-                $"FilePath=\"{file}.txt\"\nEcuList 1\nEcuList 2\nok\n" +
+                $"BtnTargetFile_Click_Command\n{file}.txt\nEcuList 1\nEcuList 2\nok\n" +
                 "ExportOtherSwcs=true\nok\n",
                 () => Part.CreateSystemExtract((object)LoadDemo()));
 
             Assert.Equal(2, Regex.Matches(output, "OK not possible").Count);
-            // The quotes are trimmed, and ".arxml" is appended to any other extension.
+            // The path chosen with the browse command gets ".arxml" appended to its other extension.
             Assert.True(File.Exists(file + ".txt.arxml"));
             Assert.Contains("SystemExtract 95.800.4: without; ; with", output);
         }
