@@ -58,7 +58,6 @@ public class SubmittedMessageAdapter
 
         DialogResultCode fallback = choices.Contains(defaultButton) ? defaultButton : choices[0];
         string offered = string.Join("/", choices);
-        MessageContexts.WriteLine(MessageText);
         while (true)
         {
             MessageContexts.WriteLine($"  [{offered}, default {fallback}] ?");
