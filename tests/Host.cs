@@ -28,6 +28,7 @@ namespace SystemExtract.Tests
         {
             // The saved dialog choices go to this run's own folder.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Folder, true);
             ServiceProvider.Register<IAutosarSerializer>(Serializer);
             ServiceProvider.Register<IDialogManager>(new ConsoleDialogManager());
             new SystemExtractComponent().Load();

@@ -87,7 +87,7 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation.Core
 
         internal IEnumerable<Descriptor> Descriptors() =>
             DescriptorProperties.GetOrAdd(GetType(), type => type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => typeof(Descriptor).IsAssignableFrom(p.PropertyType) || typeof(IBaseDescriptor).IsAssignableFrom(p.PropertyType))
+                    .Where(p => typeof(IBaseDescriptor).IsAssignableFrom(p.PropertyType))
                     .OrderBy(p => Depth(p.DeclaringType)).ThenBy(p => p.MetadataToken).ToArray())
                 .Select(p => (Descriptor)p.GetValue(this));
 
