@@ -65,6 +65,8 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             // else, we are at the root
             else
             {
+                // the names that the renaming below gives the data elements, by their old name
+                var renamed = new Dictionary<string, string>();
                 // if there are DEs in IVMs the interface needs to be adapted
                 if (pIMS != null)
                 {
@@ -100,6 +102,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                                     // becomes "Speed1".
                                     newName = IncrementName(newName, s => newInterf.DataElements.Any(elem => elem.ShortName.Value == s));
                                     varDatNew.ShortName.Set(newName);
+                                    renamed[oldName] = newName;
 
                                     var d = ivm.DataMappings.AddNew();
                                     d.FirstDataPrototypeRef.Set(varDat);
@@ -115,7 +118,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
 
                 foreach(var entry in dataElements.Where(entry => entry.Value.Item2 != null && entry.Value.Item2.Count > 0))
                 {
-                    var dataName = entry.Value.Item1;
+                    var dataName = renamed.TryGetValue(entry.Key, out var uniqueName) ? uniqueName : entry.Value.Item1;
                     foreach(var mapping in entry.Value.Item2)
                     {
                         var ref3 = mapping.GetDataElementRefDescriptor().Value;

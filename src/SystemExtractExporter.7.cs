@@ -163,8 +163,9 @@ namespace torneTec.SystemDesk.Components.SystemExtract
 
 
                                 // Each original port is registered with the path and port of its
-                                // counterpart. The source gets the sink path and the source-keyed
-                                // pDEs; the sink gets the source path and rDEs.
+                                // counterpart, which is delegated with the dictionary, so each is
+                                // keyed by its counterpart's names. The source gets the sink path
+                                // and pDEs; the sink gets the source path and rDEs.
                                 this.AddOrUpdateToBeReroutedDataElements(origSrc, newSnkPath, origSnk, pDEs);
                                 this.AddOrUpdateToBeReroutedDataElements(origSnk, newSrcPath, origSrc, rDEs);
 

@@ -136,8 +136,15 @@ public partial class SystemExtractExporter
 
     private void ApplyPortInterfaceMapping(IVariableAndParameterInterfaceMapping? mapping, ISenderReceiverInterface srcInterf, ISenderReceiverInterface targetInterf, ICollection<string>? filterElements, Action<string, string> mapped)
     {
-        // Identical interfaces need no translation, so the callback is never invoked for them. A
-        // caller that relies on it gets nothing back.
+        // Identical interfaces need no translation: each data element is passed on under its own
+        // name.
+        if (srcInterf != null && srcInterf == targetInterf)
+        {
+            foreach (var name in srcInterf.DataElements.Select(elem => elem.ShortName.Value).Where(name => filterElements == null || filterElements.Contains(name)))
+            {
+                mapped(name, name);
+            }
+        }
         if (srcInterf != null && targetInterf != null && srcInterf != targetInterf)
         {
             var mappings = mapping.DataMappings;

@@ -26,6 +26,17 @@ namespace SystemExtract.Tests
         static string FibexRef(string dest, string path) =>
             $"<FIBEX-ELEMENT-REF-CONDITIONAL><FIBEX-ELEMENT-REF DEST=\"{dest}\">{path}</FIBEX-ELEMENT-REF></FIBEX-ELEMENT-REF-CONDITIONAL>";
 
+        static string DataMapping(string first, string second) =>
+            $"<DATA-PROTOTYPE-MAPPING><FIRST-DATA-PROTOTYPE-REF DEST=\"VARIABLE-DATA-PROTOTYPE\">/Demo/{first}</FIRST-DATA-PROTOTYPE-REF><SECOND-DATA-PROTOTYPE-REF DEST=\"VARIABLE-DATA-PROTOTYPE\">/Demo/{second}</SECOND-DATA-PROTOTYPE-REF></DATA-PROTOTYPE-MAPPING>";
+
+        /// <summary>The demo with an interface mapping of the given data mappings on its assembly connector.</summary>
+        static (string, string)[] MappedConnection(string dataMappings) => new[]
+        {
+            ("<SYSTEM>", "<PORT-INTERFACE-MAPPING-SET><SHORT-NAME>InterfaceMappings</SHORT-NAME><PORT-INTERFACE-MAPPINGS><VARIABLE-AND-PARAMETER-INTERFACE-MAPPING><SHORT-NAME>Mapping</SHORT-NAME>" +
+                $"<DATA-MAPPINGS>{dataMappings}</DATA-MAPPINGS></VARIABLE-AND-PARAMETER-INTERFACE-MAPPING></PORT-INTERFACE-MAPPINGS></PORT-INTERFACE-MAPPING-SET><SYSTEM>"),
+            ("<SHORT-NAME>SpeedConnection</SHORT-NAME>", "<SHORT-NAME>SpeedConnection</SHORT-NAME><MAPPING-REF DEST=\"VARIABLE-AND-PARAMETER-INTERFACE-MAPPING\">/Demo/InterfaceMappings/Mapping</MAPPING-REF>")
+        };
+
         [Fact]
         public void TheDialogLessCallChecksItsArguments()
         {
@@ -71,9 +82,10 @@ namespace SystemExtract.Tests
         {
             var file = NewPath();
 
+            // The browse command starts in the folder of a path pasted in quotes.
             var output = WithConsole(
-                $"FilePath={Folder}/missing/extract\nok\n" +
-                $"BtnTargetFile_Click_Command\n{file}.txt\nEcuList 1\nEcuList 2\nok\n" +
+                $"FilePath={Folder}/missing/extract\nExportOtherSwcs=false\nok\n" +
+                $"FilePath=\"{Folder}/pasted.arxml\"\nBtnTargetFile_Click_Command\n{Path.GetFileName(file)}.txt\nEcuList 1\nEcuList 2\nok\n" +
                 "ExportOtherSwcs=true\nok\n",
                 () => Part.CreateSystemExtract((object)LoadDemo()));
 
@@ -162,16 +174,13 @@ namespace SystemExtract.Tests
         public void DelegatedInterfacesAreReducedAndRenamedElementsMapped()
         {
             const string displayTarget = "SpeedIn</CONTEXT-PORT-REF>\n                      <TARGET-DATA-PROTOTYPE-REF DEST=\"VARIABLE-DATA-PROTOTYPE\">/Demo/SpeedInterface/Speed<";
-            var system = LoadDemo(
+            var edits = MappedConnection(DataMapping("SpeedInterface/Speed", "DisplayInterface/Velocity")).Concat(new[] {
                 ("<VARIABLE-DATA-PROTOTYPE><SHORT-NAME>Speed</SHORT-NAME></VARIABLE-DATA-PROTOTYPE>",
                     "<VARIABLE-DATA-PROTOTYPE><SHORT-NAME>Speed</SHORT-NAME></VARIABLE-DATA-PROTOTYPE><VARIABLE-DATA-PROTOTYPE><SHORT-NAME>Temperature</SHORT-NAME></VARIABLE-DATA-PROTOTYPE>"),
-                ("<SYSTEM>", "<SENDER-RECEIVER-INTERFACE><SHORT-NAME>DisplayInterface</SHORT-NAME><DATA-ELEMENTS><VARIABLE-DATA-PROTOTYPE><SHORT-NAME>Velocity</SHORT-NAME></VARIABLE-DATA-PROTOTYPE></DATA-ELEMENTS></SENDER-RECEIVER-INTERFACE>" +
-                    "<PORT-INTERFACE-MAPPING-SET><SHORT-NAME>InterfaceMappings</SHORT-NAME><PORT-INTERFACE-MAPPINGS><VARIABLE-AND-PARAMETER-INTERFACE-MAPPING><SHORT-NAME>SpeedToVelocity</SHORT-NAME><DATA-MAPPINGS><DATA-PROTOTYPE-MAPPING>" +
-                    "<FIRST-DATA-PROTOTYPE-REF DEST=\"VARIABLE-DATA-PROTOTYPE\">/Demo/SpeedInterface/Speed</FIRST-DATA-PROTOTYPE-REF><SECOND-DATA-PROTOTYPE-REF DEST=\"VARIABLE-DATA-PROTOTYPE\">/Demo/DisplayInterface/Velocity</SECOND-DATA-PROTOTYPE-REF>" +
-                    "</DATA-PROTOTYPE-MAPPING></DATA-MAPPINGS></VARIABLE-AND-PARAMETER-INTERFACE-MAPPING></PORT-INTERFACE-MAPPINGS></PORT-INTERFACE-MAPPING-SET><SYSTEM>"),
+                ("<SYSTEM>", "<SENDER-RECEIVER-INTERFACE><SHORT-NAME>DisplayInterface</SHORT-NAME><DATA-ELEMENTS><VARIABLE-DATA-PROTOTYPE><SHORT-NAME>Velocity</SHORT-NAME></VARIABLE-DATA-PROTOTYPE></DATA-ELEMENTS></SENDER-RECEIVER-INTERFACE><SYSTEM>"),
                 ("<REQUIRED-INTERFACE-TREF DEST=\"SENDER-RECEIVER-INTERFACE\">/Demo/SpeedInterface<", "<REQUIRED-INTERFACE-TREF DEST=\"SENDER-RECEIVER-INTERFACE\">/Demo/DisplayInterface<"),
-                ("<SHORT-NAME>SpeedConnection</SHORT-NAME>", "<SHORT-NAME>SpeedConnection</SHORT-NAME><MAPPING-REF DEST=\"VARIABLE-AND-PARAMETER-INTERFACE-MAPPING\">/Demo/InterfaceMappings/SpeedToVelocity</MAPPING-REF>"),
-                (displayTarget, displayTarget.Replace("SpeedInterface/Speed", "DisplayInterface/Velocity")));
+                (displayTarget, displayTarget.Replace("SpeedInterface/Speed", "DisplayInterface/Velocity")) }).ToArray();
+            var system = LoadDemo(edits);
 
             var xml = ExtractEcu1(system);
 
@@ -184,6 +193,16 @@ namespace SystemExtract.Tests
             Assert.Equal(new[] { "/Demo/SystemExtract/SpeedInterface/Velocity" }, Refs(mapping, "SECOND-DATA-PROTOTYPE-REF"));
             Assert.Equal(new[] { "/Demo/SystemExtract/PortInterfaceMappingSet/VariableAndParameterInterfaceMapping" }, Refs(Element(extract, "DELEGATION-SW-CONNECTOR", "DelegationSwConnector"), "MAPPING-REF"));
             Assert.Equal("/Demo/SystemExtract/SpeedInterface/Velocity", Refs(xml.Descendants("SENDER-RECEIVER-TO-SIGNAL-MAPPING").Last(), "TARGET-DATA-PROTOTYPE-REF").Single());
+
+            // A new name that the reduced interface already holds gets a suffix, and the signal mapping follows the renamed element.
+            var taken = ExtractEcu1(LoadDemo(edits.Concat(new[] { ("Temperature", "Velocity"),
+                ("<SHORT-NAME>DisplayInterface</SHORT-NAME><DATA-ELEMENTS>", "<SHORT-NAME>DisplayInterface</SHORT-NAME><DATA-ELEMENTS><VARIABLE-DATA-PROTOTYPE><SHORT-NAME>Extra</SHORT-NAME></VARIABLE-DATA-PROTOTYPE>"),
+                ("</DATA-PROTOTYPE-MAPPING></DATA-MAPPINGS>", "</DATA-PROTOTYPE-MAPPING>" + DataMapping("SpeedInterface/Velocity", "DisplayInterface/Extra") + "</DATA-MAPPINGS>") }).ToArray()));
+            Assert.Equal("/Demo/SystemExtract/SpeedInterface/Velocity1", Refs(taken.Descendants("SENDER-RECEIVER-TO-SIGNAL-MAPPING").Last(), "TARGET-DATA-PROTOTYPE-REF").Single());
+
+            // A mapping between ports of the same interface passes every element on under its own name.
+            var same = ExtractEcu1(LoadDemo(MappedConnection(DataMapping("SpeedInterface/Speed", "SpeedInterface/Speed"))));
+            Assert.Equal(new[] { "/Demo/SystemExtract/Vehicle/SpeedOut" }, Refs(same, "OUTER-PORT-REF"));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract.SystemExtractExport
             // A null collection means "no saved selection", which selects every ECU below; an
             // empty saved collection selects none.
             var selectedEcus = sameSystem ? Settings.Default.SelectedEcus : null;
-            this.ExportOtherSwcs = sameSystem && Settings.Default.ExportOtherSwcs;
+            this.ExportOtherSwcs = sameSystem ? Settings.Default.ExportOtherSwcs : true;
             // The SchemaVersion setter ignores null, so this assignment leaves the field unset
             // rather than clearing it.
             this.SchemaVersion = sameSystem ? Settings.Default.SchemaVersion : null;
@@ -220,10 +220,10 @@ namespace torneTec.SystemDesk.Components.SystemExtract.SystemExtractExport
 
         private void BtnTargetFile_Click(object sender)
         {
-            // Both parts come from the untrimmed path, so a quoted path passes its quotes into the
+            // Both parts come from the trimmed path, so a quoted path passes no quotes into the
             // dialog defaults.
-            var initialDirectory = !string.IsNullOrWhiteSpace(this.FilePath) ? Path.GetDirectoryName(this.FilePath) : String.Empty;
-            var defaultFileName = string.IsNullOrWhiteSpace(this.FilePath) ? "" : Path.GetFileName(this.FilePath);
+            var initialDirectory = !string.IsNullOrWhiteSpace(this.FilePath) ? Path.GetDirectoryName(this.TrimmedFilePath) : String.Empty;
+            var defaultFileName = string.IsNullOrWhiteSpace(this.FilePath) ? "" : Path.GetFileName(this.TrimmedFilePath);
             var configuration = new SaveFileDialogConfiguration
             {
                 AddExtension = true,
