@@ -207,7 +207,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
         }
 
         //ISignalPathConstraint
-        internal static IListDescriptor<ISwcToSwcOperationArguments> GetOperationArgumentsDescritor(this ISignalPathConstraint pathConstraint)
+        internal static IListDescriptor<ISwcToSwcOperationArguments> GetOperationArgumentsDescriptor(this ISignalPathConstraint pathConstraint)
         {
             // Common and forbidden signal paths share the same operation list shape; other
             // constraint kinds yield null.

@@ -2,6 +2,8 @@ using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.DataMapping;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Components;
 using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.Composition;
+using torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface;
+using torneTec.SystemDesk.Components.SystemExtract.Internal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,11 +92,11 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 // Only sender-receiver connectors are compared; connectors with other interface
                 // kinds stay in place.
                 if (srcInterface != null && snkInterface != null
-                    && (srcInterface is torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface)
-                    && (snkInterface is torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface))
+                    && (srcInterface is ISenderReceiverInterface)
+                    && (snkInterface is ISenderReceiverInterface))
                 {
-                    var srcIntf = srcInterface as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface;
-                    var snkIntf = snkInterface as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface;
+                    var srcIntf = srcInterface as ISenderReceiverInterface;
+                    var snkIntf = snkInterface as ISenderReceiverInterface;
 
                     var origSrcDsc = conn.ProviderIref.Value;
                     var origSnkDsc = conn.RequesterIref.Value;
@@ -104,12 +106,12 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     if (origSrc != null && origSnk != null)
                     {
 
-                        var origSrcIntf = origSrc.GetInterface() as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface;
-                        var origSnkIntf = origSnk.GetInterface() as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface;
+                        var origSrcIntf = origSrc.GetInterface() as ISenderReceiverInterface;
+                        var origSnkIntf = origSnk.GetInterface() as ISenderReceiverInterface;
 
                         // The replaced interfaces are compared with the interfaces of the original
                         // ports. The data elements are rerouted to those original ports.
-                        if (!IsAssemlbyCompatible(replacedConn, origSrcIntf, origSnkIntf, srcIntf, snkIntf))
+                        if (!IsAssemblyCompatible(replacedConn, origSrcIntf, origSnkIntf, srcIntf, snkIntf))
                         {
                             // Each dictionary maps a data element name on one side to the matching
                             // name on the other side, plus a set that collects data mappings for
@@ -125,7 +127,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                                 // below the current composition.
                                 var newSrcPath = new List<ISwComponentPrototype>(swcPath) { srcCtx };
                                 var newSnkPath = new List<ISwComponentPrototype>(swcPath) { snkCtx };
-                                var mapping = replacedConn.MappingRef.Value as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.IVariableAndParameterInterfaceMapping;
+                                var mapping = replacedConn.MappingRef.Value as IVariableAndParameterInterfaceMapping;
 
 
                                 // Without an interface mapping, elements are paired by identical
@@ -202,15 +204,15 @@ namespace torneTec.SystemDesk.Components.SystemExtract
         /// requester side must have its provider, by name or through the connector's interface mapping. The mapping
         /// refers to the data elements of the original interfaces, so it is applied to those and matched by name.
         /// </summary>
-        private bool IsAssemlbyCompatible(IAssemblySwConnector replacedConn,
-                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface origSrcIntf,
-                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface origSnkIntf,
-                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface srcIntf,
-                                          torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface snkIntf)
+        private bool IsAssemblyCompatible(IAssemblySwConnector replacedConn,
+                                          ISenderReceiverInterface origSrcIntf,
+                                          ISenderReceiverInterface origSnkIntf,
+                                          ISenderReceiverInterface srcIntf,
+                                          ISenderReceiverInterface snkIntf)
         {
             var srcNames = new HashSet<string>(srcIntf.DataElements.Select(elem => elem.ShortName.Value));
             var providedNames = new HashSet<string>(srcNames);
-            var mapping = replacedConn.MappingRef.Value as torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.IVariableAndParameterInterfaceMapping;
+            var mapping = replacedConn.MappingRef.Value as IVariableAndParameterInterfaceMapping;
             if (mapping != null && !mapping.IsDeleted && origSrcIntf != null && origSnkIntf != null)
             {
                 // A provided element reaches the requester under the name it is mapped to.
@@ -234,11 +236,11 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             // present and sender-receiver. Otherwise all keys are kept.
             if (currentDataElements.Count > 0)
             {
-                var iF = port.GetInterfaceDescriptor();
+                var interfaceDescriptor = port.GetInterfaceDescriptor();
 
-                if (!torneTec.SystemDesk.Components.SystemExtract.Internal.WarningHelper.TargetIsMissingOrDeleted(this.Sys, port, iF, null))
+                if (!WarningHelper.TargetIsMissingOrDeleted(this.Sys, port, interfaceDescriptor, null))
                 {
-                    if (iF.GetValue is torneTec.SystemDesk.DomainModel.AUTOSAR.SWComponentTemplate.PortInterface.ISenderReceiverInterface srif)
+                    if (interfaceDescriptor.GetValue is ISenderReceiverInterface srif)
                     {
                         var deKeys = srif.DataElements.Select(elem => elem.ShortName.Value);
 

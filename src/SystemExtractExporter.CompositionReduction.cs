@@ -27,15 +27,15 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                     var refPrefix = ((IBaseDescriptor)sysMap.DataMappings).GetGuiPropertyName + '[' +
                                     mapCounter++ + "].";
 
-                    var ref0Descriptor = dataMap.GetDataElementRefDescriptor();
+                    var dataElementRefDescriptor = dataMap.GetDataElementRefDescriptor();
 
                     // Mappings whose data-element reference is unset or deleted are skipped. The
                     // checks below are evaluated in order and stop at the first failure.
-                    if (ref0Descriptor == null ||
-                        WarningHelper.TargetIsUnsetOrDeleted(Sys, sysMap, refPrefix, ref0Descriptor))
+                    if (dataElementRefDescriptor == null ||
+                        WarningHelper.TargetIsUnsetOrDeleted(Sys, sysMap, refPrefix, dataElementRefDescriptor))
                         continue;
 
-                    var dataElementRef = ref0Descriptor.Value;
+                    var dataElementRef = dataElementRefDescriptor.Value;
 
                     refPrefix += "DataElementIref.";
 
@@ -57,7 +57,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
         }
 
         private void TransformSWAs() {
-            var removedSwcs = new List<ISwComponentPrototype>();
+            var path = new List<ISwComponentPrototype>();
             ReplacedSwcPrototypes =
                 new SwaSwcPathDict<ISwComponentPrototype, ISwComponentPrototype>();
             ReplacedConnectors =
@@ -68,7 +68,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                 new SwaSwcPathDict<IPortGroup, IPortGroup>();
 
 
-            var removedSwudls = new List<IRootSwCompositionPrototype>();
+            var removedSwas = new List<IRootSwCompositionPrototype>();
 
             foreach (var swa in Sys.RootSoftwareCompositions.ToArray()) {
                 if (WarningHelper.TargetIsMissingOrDeleted(Sys, swa, swa.SoftwareCompositionTref))
@@ -86,14 +86,14 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                 var removedSwcsPath =
                     new SortedSwcPathList<ISwComponentPrototype>();
 
-                var transformedSwcType = TransformComposition(swa, rootSwcType, exportType, removedSwcs,
+                var transformedSwcType = TransformComposition(swa, rootSwcType, exportType, path,
                     removedSwcsPath);
 
                 // Nothing survived in the composition. Its prototype is collected here and removed
                 // from the extract only after the loop, so the root list is not changed while it
                 // is being walked.
                 if (transformedSwcType == null) {
-                    removedSwudls.Add(swa);
+                    removedSwas.Add(swa);
                     continue;
                 }
 
@@ -109,11 +109,11 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                 RerouteConnections(swa, removedSwcsPath);
             }
 
-            foreach (var swudlToRemove in removedSwudls) {
-                var swaToRemove = ReplacedRootPrototypes[swudlToRemove];
+            foreach (var removedSwa in removedSwas) {
+                var swaToRemove = ReplacedRootPrototypes[removedSwa];
                 SysExtract.RootSoftwareCompositions.Remove(swaToRemove);
                 // The null entry marks this root prototype as dropped for any later lookups.
-                ReplacedRootPrototypes[swudlToRemove] = null;
+                ReplacedRootPrototypes[removedSwa] = null;
             }
         }
 
@@ -130,12 +130,12 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                         swc.TypeTref))
                     continue;
 
-                var swcType2 = swc.TypeTref.Value;
+                var childSwcType = swc.TypeTref.Value;
 
                 // An explicit include or exclude on this prototype wins over the inherited flag. A
                 // null result means no explicit choice was made anywhere on the path, and
                 // ExportNotMappedSwcs decides at the leaf.
-                var exportType2 = SwcsToExport.Contains(swa, path, swc) ? true :
+                var childExportType = SwcsToExport.Contains(swa, path, swc) ? true :
                     SwcsNotToExport.Contains(swa, path, swc) ? false :
                     exportType;
 
@@ -143,19 +143,19 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
 
                 // Only compositions with children are descended into. An empty composition is
                 // handled like an atomic component and kept or dropped by its own export flag.
-                if (swcType2 is ICompositionSwComponentType compositionSwcType2 &&
-                    compositionSwcType2.Components.Count > 0) {
+                if (childSwcType is ICompositionSwComponentType childCompositionType &&
+                    childCompositionType.Components.Count > 0) {
                     // The path is pushed before recursion and popped after it, so lookups in the
                     // replacement dictionaries always see the chain from the root down to the
                     // current prototype.
                     path.Add(swc);
                     transformedSwcType =
-                        TransformComposition(swa, compositionSwcType2, exportType2, path, removedSwcs);
+                        TransformComposition(swa, childCompositionType, childExportType, path, removedSwcs);
                     path.RemoveAt(path.Count - 1);
                 }
                 else
-                    transformedSwcType = (exportType2 ?? ExportNotMappedSwcs)
-                        ? (ISwComponentType)swcType2
+                    transformedSwcType = (childExportType ?? ExportNotMappedSwcs)
+                        ? (ISwComponentType)childSwcType
                         : null;
 
                 if (transformedSwcType == null) {
@@ -163,7 +163,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                     continue;
                 }
 
-                if (transformedSwcType != swcType2)
+                if (transformedSwcType != childSwcType)
                     transformedSwcTypes.Add(swc, transformedSwcType);
             }
 

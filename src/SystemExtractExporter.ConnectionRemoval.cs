@@ -62,16 +62,16 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                         IPortPrototype replacedAPort = ReplacedPorts.Get(swa, replacedSwcCompositionPath, aPort);
                         // This may turn remove to true, which then holds for the remaining
                         // connectors and for the recursive calls further up.
-                        RemovePortOrReduceInterface(swa, portPath, replacedConnector, replacedSwcPrototype, port, replacedPort, dataElements.Keys, out var avr, ref remove);
+                        RemovePortOrReduceInterface(swa, portPath, replacedConnector, replacedSwcPrototype, port, replacedPort, dataElements.Keys, out var reducedInterface, ref remove);
                         if (replacedConnector != null && !replacedConnector.IsDeleted)
                         {
-                            if (!remove && avr != null && aPort != null)
+                            if (!remove && reducedInterface != null && aPort != null)
                             {
                                 var usedDEs = GetUsedDataElements(replacedConnector, port, replacedPort, aPort, replacedAPort);
                                 // Example: if the reduced interface keeps elements A and B and the
                                 // connector carries only C, nothing uses the interface any more,
                                 // so the connector is removed.
-                                if (avr.DataElements.All(elem => !usedDEs.Contains(elem.ShortName.Value)))
+                                if (reducedInterface.DataElements.All(elem => !usedDEs.Contains(elem.ShortName.Value)))
                                 {
                                     remove = true;
                                 }
@@ -85,7 +85,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                         {
                             // With no reduced interface the whole assembly end goes away, so any
                             // reroute entry already recorded for the opposite port is dropped.
-                            if (avr == null)
+                            if (reducedInterface == null)
                             {
                                 RemovedAssemblyEnds.Add(portPath, port);
                                 IDictionary<IPortPrototype, IDictionary<string, Tuple<string, ISet<IDataMapping>>>> raAndInnerAssembly = ToBeReroutedDataElements.Get(portPath, port);

@@ -81,9 +81,9 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 SetUniqueName(needCluster);
 
                 // keep track of whether any channel of this cluster remains
-                bool isMixed = false;
+                bool anyChannelKept = false;
                 // keep track of whether any channel of this cluster was removed
-                bool isUsed = false;
+                bool anyChannelRemoved = false;
 
                 // We collect all elements to examine first, because we are going to delete them
                 // and looping over a changing list is not commendable
@@ -100,14 +100,14 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     if (TryRemoveCommPortsAndChannel(physChannel, ecusToExport))
                     {
                         // At least one channel of this cluster was removed.
-                        isUsed = true;
+                        anyChannelRemoved = true;
                         // A removed channel has no triggerings left to inspect.
                         continue;
                     }
 
                     // At least one channel of this cluster stays, so the cluster copy is kept even
                     // if other channels were removed.
-                    isMixed = true;
+                    anyChannelKept = true;
 
                     //go through the signal triggerings
                     foreach (Sf.IISignalTriggering signalTriggering in physChannel.ISignalTriggerings.ToArray())
@@ -173,10 +173,10 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 //if every channel was removed, remove the connected bus completely
                 //remaining references are checked now in the next step
 
-                if (!isUsed || isMixed)
+                if (!anyChannelRemoved || anyChannelKept)
                 {
                     // The entry now points to the trimmed copy instead of the original cluster. A
-                    // cluster without channels keeps its copy too, because isUsed stays false.
+                    // cluster without channels keeps its copy too, because anyChannelRemoved stays false.
                     fibexElement.FibexElementRef.TrySet(needCluster);
                     // Only the protocols of kept copies are collected for merging into later
                     // gateway and NM config copies.
@@ -199,15 +199,15 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             foreach (var fibExElm in SysExtract.FibexElements.ToArray())
             {
                 // Iterates a snapshot array because entries are deleted in this loop.
-                var noOneLikesMe = fibExElm.FibexElementRef.Value;
+                var element = fibExElm.FibexElementRef.Value;
 
                 // Needed elements are never deleted or copied here. This takes priority over
                 // alien, which also holds the ECUs to export.
-                if (needed.Contains(noOneLikesMe))
+                if (needed.Contains(element))
                     continue;
 
                 // ECUs not to export, and clusters with no remaining channel.
-                if (alien.Contains(noOneLikesMe))
+                if (alien.Contains(element))
                 {
                     fibExElm.Delete();
                     continue;
@@ -215,10 +215,10 @@ namespace torneTec.SystemDesk.Components.SystemExtract
 
                 // A gateway survives only if its ECU is exported. A null ECU reference deletes the
                 // gateway.
-                if (noOneLikesMe is St4mpa.IGateway)
+                if (element is St4mpa.IGateway)
                 {
-                    St4mpa.IGateway comrade = (St4mpa.IGateway)noOneLikesMe;
-                    if (comrade.EcuRef.Value == null || !ecusToExport.Contains(comrade.EcuRef.Value))
+                    St4mpa.IGateway gateway = (St4mpa.IGateway)element;
+                    if (gateway.EcuRef.Value == null || !ecusToExport.Contains(gateway.EcuRef.Value))
                         fibExElm.Delete();
                     else
                     {
@@ -227,7 +227,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                         // The gateway is copied rather than kept as the original, matching how the
                         // clusters were handled.
                         St4mpa.IGateway newGateway =
-                            comrade.DeepCopyForSystemExtract(ref supplement);
+                            gateway.DeepCopyForSystemExtract(ref supplement);
 
                         // New elements need unique names within the Container
                         SetUniqueName(newGateway);
@@ -256,11 +256,11 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                         supplement.ForceUnresolvedORefsToCloneOrOriginal();
                     }
                 }
-                else if (noOneLikesMe is Stnm.INmConfig)
+                else if (element is Stnm.INmConfig)
                 {
                     // NM configs are always copied here, whatever ECUs they reference. They are
                     // then pruned to the exported ECUs.
-                    var oldNmConfig = noOneLikesMe as Stnm.INmConfig;
+                    var oldNmConfig = element as Stnm.INmConfig;
                     // Filled by DeepCopyForSystemExtract.
                     var supplement = default(ICloneProtocol);
                     // Copying the NM config follows the same pattern as copying a gateway.
@@ -294,12 +294,12 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     RemoveNmEcusThatAreNotToBeExported(ecusNotToExport, newNmConfig);
 
                 }
-                else if (noOneLikesMe is Sf.IFrame || noOneLikesMe is Sf.I_Pdu || noOneLikesMe is Sf.IISignal || noOneLikesMe is Sf.IISignalGroup)
+                else if (element is Sf.IFrame || element is Sf.I_Pdu || element is Sf.IISignal || element is Sf.IISignalGroup)
                 {
                     // This check always succeeds because needed elements were skipped above. So
                     // every frame, PDU, signal or signal group not kept by a remaining triggering
                     // is deleted.
-                    if (!needed.Contains(noOneLikesMe))
+                    if (!needed.Contains(element))
                         fibExElm.Delete();
                 }
             }
@@ -486,16 +486,16 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     // in the list.
                     int i = 0; // just used for generation of error message.
                     // collect all possible Swas and SwComponents as baseline for the following project extract xml
-                    foreach (var ecuCtxtMap in item.ComponentIrefs.ToArray())
+                    foreach (var componentIref in item.ComponentIrefs.ToArray())
                     {
                         // For example, the third reference produces "<property name>[2].".
                         var originPath = $"{item.ComponentIrefs.GetGuiPropertyName}[{i++}].";
 
                         // A reference is added only if its composition, its context path and its
                         // target component all resolve.
-                        if (WarningHelper.TargetIsMissingOrDeleted(Sys, item, originPath, ecuCtxtMap.ContextCompositionRef) ||
-                            WarningHelper.TargetsAreMissingOrDeleted(Sys, item, originPath, ecuCtxtMap.ContextComponentRef) ||
-                            WarningHelper.TargetIsMissingOrDeleted(Sys, item, originPath, ecuCtxtMap.TargetComponentRef))
+                        if (WarningHelper.TargetIsMissingOrDeleted(Sys, item, originPath, componentIref.ContextCompositionRef) ||
+                            WarningHelper.TargetsAreMissingOrDeleted(Sys, item, originPath, componentIref.ContextComponentRef) ||
+                            WarningHelper.TargetIsMissingOrDeleted(Sys, item, originPath, componentIref.TargetComponentRef))
                         {
                             // Skips only this component reference. The rest of the mapping is
                             // still processed.
@@ -505,7 +505,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                         // The component is added under its full context path, so the same
                         // prototype used in different contexts can be told apart. SWAssemblies is
                         // chosen above but nothing is ever added to it.
-                        SWComponents.Add(ecuCtxtMap.ContextCompositionRef.Value, ecuCtxtMap.ContextComponentRef.ToList(), ecuCtxtMap.TargetComponentRef.Value);
+                        SWComponents.Add(componentIref.ContextCompositionRef.Value, componentIref.ContextComponentRef.ToList(), componentIref.TargetComponentRef.Value);
                     }
                 }
             }

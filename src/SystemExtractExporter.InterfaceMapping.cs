@@ -23,18 +23,18 @@ public partial class SystemExtractExporter
     {
         // When a port is reached through another port, that other port's interface decides which
         // elements exist. The original ports are still used for the missing-target warnings below.
-        IPortPrototype portPrototype = transSrcPort ?? srcPort;
-        IPortPrototype portPrototype2 = (transTargetPort ?? targetPort);
+        IPortPrototype srcPortPrototype = transSrcPort ?? srcPort;
+        IPortPrototype targetPortPrototype = (transTargetPort ?? targetPort);
         HashSet<string> usedDEs = new HashSet<string>();
-        IARPropertyDescriptor interfaceDescriptor = portPrototype.GetInterfaceDescriptor();
-        IARPropertyDescriptor interfaceDescriptor2 = portPrototype2.GetInterfaceDescriptor();
-        ISenderReceiverInterface? senderReceiverInterface = interfaceDescriptor.GetValue as ISenderReceiverInterface;
-        ISenderReceiverInterface? senderReceiverInterface2 = interfaceDescriptor2.GetValue as ISenderReceiverInterface;
+        IARPropertyDescriptor srcInterfaceDescriptor = srcPortPrototype.GetInterfaceDescriptor();
+        IARPropertyDescriptor targetInterfaceDescriptor = targetPortPrototype.GetInterfaceDescriptor();
+        ISenderReceiverInterface? srcInterface = srcInterfaceDescriptor.GetValue as ISenderReceiverInterface;
+        ISenderReceiverInterface? targetInterface = targetInterfaceDescriptor.GetValue as ISenderReceiverInterface;
         // A missing, deleted or non sender-receiver interface on either side yields an empty set,
         // and nothing is treated as used.
-        if (WarningHelper.TargetIsMissingOrDeleted(Sys, srcPort, interfaceDescriptor) ||
-            WarningHelper.TargetIsMissingOrDeleted(Sys, targetPort, interfaceDescriptor2) ||
-            senderReceiverInterface == null || senderReceiverInterface2 == null)
+        if (WarningHelper.TargetIsMissingOrDeleted(Sys, srcPort, srcInterfaceDescriptor) ||
+            WarningHelper.TargetIsMissingOrDeleted(Sys, targetPort, targetInterfaceDescriptor) ||
+            srcInterface == null || targetInterface == null)
         {
             return usedDEs;
         }
@@ -42,7 +42,7 @@ public partial class SystemExtractExporter
         if (mapping == null || mapping.IsDeleted)
         {
             // if there is no interface mapping, data element must have same name in identical, connected interfaces (use target interface data elements because they may be adapted for ports connected via)
-            foreach (var sdeProto in senderReceiverInterface2.DataElements)
+            foreach (var sdeProto in targetInterface.DataElements)
             {
                 // With no mapping, the names come from the target interface, because that one may
                 // already have been reduced for ports connected via other ports.
@@ -51,8 +51,8 @@ public partial class SystemExtractExporter
         }
         else
         {
-            var sDEs = new HashSet<string>(senderReceiverInterface.DataElements.Select(elem => elem.ShortName.Value));
-            var tDEs = new HashSet<string>(senderReceiverInterface2.DataElements.Select(elem => elem.ShortName.Value));
+            var sDEs = new HashSet<string>(srcInterface.DataElements.Select(elem => elem.ShortName.Value));
+            var tDEs = new HashSet<string>(targetInterface.DataElements.Select(elem => elem.ShortName.Value));
             // Passing no filter makes every mapped pair visible. Only pairs whose names exist in
             // both interfaces are counted, and they are recorded under the source-side name.
             ApplyPortInterfaceMapping(mapping, srcPort, targetPort, null,
@@ -120,15 +120,15 @@ public partial class SystemExtractExporter
 
     private void ApplyPortInterfaceMapping(IVariableAndParameterInterfaceMapping? mapping, IPortPrototype srcPort, IPortPrototype targetPort, ICollection<string>? filterElements, Action<string, string> mapped)
     {
-        IARPropertyDescriptor interfaceDescriptor = srcPort.GetInterfaceDescriptor();
-        IARPropertyDescriptor interfaceDescriptor2 = targetPort.GetInterfaceDescriptor();
-        if (WarningHelper.TargetIsMissingOrDeleted(Sys, srcPort, interfaceDescriptor) ||
-            WarningHelper.TargetIsMissingOrDeleted(Sys, targetPort, interfaceDescriptor2))
+        IARPropertyDescriptor srcInterfaceDescriptor = srcPort.GetInterfaceDescriptor();
+        IARPropertyDescriptor targetInterfaceDescriptor = targetPort.GetInterfaceDescriptor();
+        if (WarningHelper.TargetIsMissingOrDeleted(Sys, srcPort, srcInterfaceDescriptor) ||
+            WarningHelper.TargetIsMissingOrDeleted(Sys, targetPort, targetInterfaceDescriptor))
         {
             return;
         }
-        if (interfaceDescriptor.GetValue is ISenderReceiverInterface srcInterf &&
-            interfaceDescriptor2.GetValue is ISenderReceiverInterface targetInterf)
+        if (srcInterfaceDescriptor.GetValue is ISenderReceiverInterface srcInterf &&
+            targetInterfaceDescriptor.GetValue is ISenderReceiverInterface targetInterf)
         {
             ApplyPortInterfaceMapping(mapping, srcInterf, targetInterf, filterElements, mapped);
         }
@@ -152,8 +152,8 @@ public partial class SystemExtractExporter
             // reference are skipped after a warning.
             foreach (var dataPrototypeMapping in mapping.DataMappings.ToArray())
             {
-                IVariableDataPrototype? variableDataPrototype = null;
-                IVariableDataPrototype? variableDataPrototype2 = null;
+                IVariableDataPrototype? firstDataPrototype = null;
+                IVariableDataPrototype? secondDataPrototype = null;
                 if (WarningHelper.TargetIsMissingOrDeleted(Sys, mapping,
                         mappings.GetGuiPropertyName + ".DataMapping.",
                         dataPrototypeMapping.FirstDataPrototypeRef)
@@ -164,34 +164,34 @@ public partial class SystemExtractExporter
                     continue;
                 }
 
-                variableDataPrototype = dataPrototypeMapping.FirstDataPrototypeRef.Value as IVariableDataPrototype;
-                if (variableDataPrototype != null)
+                firstDataPrototype = dataPrototypeMapping.FirstDataPrototypeRef.Value as IVariableDataPrototype;
+                if (firstDataPrototype != null)
                 {
-                    variableDataPrototype2 = (dataPrototypeMapping.SecondDataPrototypeRef.Value as IVariableDataPrototype);
-                    if (variableDataPrototype2 != null && variableDataPrototype.ShortName.Value != null && variableDataPrototype2.ShortName.Value != null)
+                    secondDataPrototype = (dataPrototypeMapping.SecondDataPrototypeRef.Value as IVariableDataPrototype);
+                    if (secondDataPrototype != null && firstDataPrototype.ShortName.Value != null && secondDataPrototype.ShortName.Value != null)
                     {
-                        string value = variableDataPrototype.ShortName.Value;
-                        string value2 = variableDataPrototype2.ShortName.Value;
+                        string firstName = firstDataPrototype.ShortName.Value;
+                        string secondName = secondDataPrototype.ShortName.Value;
                         // A mapping counts only when its first prototype belongs to the source
                         // interface and its second to the target. The filter is checked against
                         // the source-side name, and the continue stops the same pair from being
                         // reported a second time in reverse.
-                        if (srcInterf.DataElements.Contains(variableDataPrototype) && targetInterf.DataElements.Contains(variableDataPrototype2))
+                        if (srcInterf.DataElements.Contains(firstDataPrototype) && targetInterf.DataElements.Contains(secondDataPrototype))
                         {
-                            if (filterElements == null || filterElements.Contains(value))
+                            if (filterElements == null || filterElements.Contains(firstName))
                             {
-                                mapped(value, value2);
+                                mapped(firstName, secondName);
                                 continue;
                             }
                         }
                         // The pair may be stored in either order, so the reverse orientation is
                         // tried when the first one did not match or was filtered out. The callback
                         // always receives (source-side name, target-side name).
-                        if (srcInterf.DataElements.Contains(variableDataPrototype2) && targetInterf.DataElements.Contains(variableDataPrototype))
+                        if (srcInterf.DataElements.Contains(secondDataPrototype) && targetInterf.DataElements.Contains(firstDataPrototype))
                         {
-                            if (filterElements == null || filterElements.Contains(value2))
+                            if (filterElements == null || filterElements.Contains(secondName))
                             {
-                                mapped(value2, value);
+                                mapped(secondName, firstName);
                                 continue;
                             }
                         }
@@ -225,16 +225,16 @@ public partial class SystemExtractExporter
             foreach (var dataElement in nextDataElements)
             {
                 var de = dataElement.Key;
-                var dataMappingToCup = portToDataElements[port];
-                if (dataMappingToCup.ContainsKey(de))
+                var portDataElements = portToDataElements[port];
+                if (portDataElements.ContainsKey(de))
                 {
-                    dataMappingToCup[de].Item2.UnionWith(dataElement.Value.Item2);
+                    portDataElements[de].Item2.UnionWith(dataElement.Value.Item2);
                 }
                 else
                 {
                     // The tuple is shared with nextDataElements, and a later UnionWith on this key
                     // also changes the caller's set.
-                    dataMappingToCup.Add(de, dataElement.Value);
+                    portDataElements.Add(de, dataElement.Value);
                 }
             }
         }

@@ -90,7 +90,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 }
                 foreach (ISignalPathConstraint constraint in systemMapping.SignalPathConstraints.ToList())
                 {
-                    IListDescriptor<ISwcToSwcOperationArguments>? opArgsDescriptor = constraint.GetOperationArgumentsDescritor();
+                    IListDescriptor<ISwcToSwcOperationArguments>? opArgsDescriptor = constraint.GetOperationArgumentsDescriptor();
                     IListDescriptor<ISwcToSwcSignal>? signalsDescriptor = constraint.GetSignalsDescriptor();
                     List<IOperationInSystemInstanceRef>? opRefs = opArgsDescriptor?.SelectMany(opArgs => opArgs.OperationIrefs).ToList();
                     List<IVariableDataPrototypeInSystemInstanceRef>? deRefs = signalsDescriptor?.SelectMany(signal => signal.DataElementIrefs).ToList();

@@ -23,7 +23,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             IDictionary<string, Tuple<string, ISet<IDataMapping>>> dataElements,
             IPortInterfaceMappingSet pIMS)
         {
-            var swct = path[path.Count() - 1];
+            var swcPrototype = path[path.Count() - 1];
             var parent = path.Count() > 1 ? path[path.Count() - 2] : null;
             // The parent's type must be a composition, or this cast throws. With no parent, the
             // port is delegated into the root composition of swa.
@@ -50,7 +50,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             var delegation = composition.Connectors.AddNewDelegationSwConnector();
             delegation.OuterPortRef.Set((IOuterPortRef)newport);
             var inner = delegation.InnerPortIref.SetNewPortInCompositionInstanceRefOfType(port);
-            inner.SetContextComponent(swct);
+            inner.SetContextComponent(swcPrototype);
             inner.SetTargetPort(port);
 
             // if there is a parent, continue
@@ -121,19 +121,19 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     var dataName = renamed.TryGetValue(entry.Key, out var uniqueName) ? uniqueName : entry.Value.Item1;
                     foreach(var mapping in entry.Value.Item2)
                     {
-                        var ref3 = mapping.GetDataElementRefDescriptor().Value;
-                        if(ref3 != null)
+                        var dataElementRef = mapping.GetDataElementRefDescriptor().Value;
+                        if(dataElementRef != null)
                         {
                             // Signal mappings are pointed at the new top-level port and its
                             // context is reset to the root composition.
-                            ref3.ContextCompositionRef.Set(swa);
-                            ref3.ContextComponentRef.Clear();
-                            ref3.ContextPortRef.Set((IContextPortRef)newport);
+                            dataElementRef.ContextCompositionRef.Set(swa);
+                            dataElementRef.ContextComponentRef.Clear();
+                            dataElementRef.ContextPortRef.Set((IContextPortRef)newport);
                             // if data is in IVM, the interface associated with the port has been modified
                             // therefore, we need to find the new data element
                             if (newInterf!= null && !newInterf.IsDeleted)
                             {
-                                ref3.TargetDataPrototypeRef.Set(newInterf.DataElements.FirstOrDefault(elem => elem.ShortName.Value == dataName));
+                                dataElementRef.TargetDataPrototypeRef.Set(newInterf.DataElements.FirstOrDefault(elem => elem.ShortName.Value == dataName));
                             }
                         }
                     }

@@ -31,7 +31,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract.SystemExtractExport
         private string filePath;
         private bool validPath;
         private string schemaVersion;
-        private ICommand btnTagetFile_Click_Command;
+        private ICommand btnTargetFile_Click_Command;
         #endregion Fields
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract.SystemExtractExport
         /// </summary>
         public ICommand BtnTargetFile_Click_Command
         {
-            get { return btnTagetFile_Click_Command ?? (btnTagetFile_Click_Command = new RelayCommand(BtnTargetFile_Click)); }
+            get { return btnTargetFile_Click_Command ?? (btnTargetFile_Click_Command = new RelayCommand(BtnTargetFile_Click)); }
         }
 
         private void BtnTargetFile_Click(object sender)
