@@ -48,9 +48,9 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             if (ppIref == null)
             {
                 var rpIref = (IRPortInCompositionInstanceRef)portRef;
-                return (IARPropertyDescriptor)rpIref.TargetRPortRef;
+                return rpIref.TargetRPortRef;
             }
-            return (IARPropertyDescriptor)ppIref.TargetPPortRef;
+            return ppIref.TargetPPortRef;
         }
 
         public static void SetContextComponent(this IPortInCompositionTypeInstanceRef portRef, ISwComponentPrototype swc)
@@ -92,11 +92,11 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 if (rpProt == null)
                 {
                     var prpProt = (IPRPortPrototype)port;
-                    return (IARPropertyDescriptor)prpProt.ProvidedRequiredInterfaceTref;
+                    return prpProt.ProvidedRequiredInterfaceTref;
                 }
-                return (IARPropertyDescriptor)rpProt.RequiredInterfaceTref;
+                return rpProt.RequiredInterfaceTref;
             }
-            return (IARPropertyDescriptor)ppProt.ProvidedInterfaceTref;
+            return ppProt.ProvidedInterfaceTref;
         }
 
         public static IPortInterface GetInterface(this IPortPrototype port)

@@ -103,7 +103,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 var owner = (IPortGroup)oldIref.Owner;
                 // The context text names the list property and the index of this reference within
                 // it, for warnings.
-                string context = $"{((IBaseDescriptor)((IPortGroup)owner).InnerGroupIrefs).GetGuiPropertyName}[{((IListDescriptor<IInnerPortGroupInCompositionInstanceRef>)((IPortGroup)owner).InnerGroupIrefs).IndexOf(oldIref)}].";
+                string context = $"{owner.InnerGroupIrefs.GetGuiPropertyName}[{owner.InnerGroupIrefs.IndexOf(oldIref)}].";
                 var newIref = (IInnerPortGroupInCompositionInstanceRef)(cloneProcess[oldIref]);
                 if (!WarningHelper.TargetsAreMissingOrDeleted<ISwComponentPrototype>(this.Sys, owner, context, oldIref.ContextRef))
                 {
@@ -157,7 +157,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                 IARPackage parentClone = ClonesPackages.ContainsKey(package) ? ClonesPackages[package] : null;
                 if (parentClone == null)
                 {
-                    parentClone = package.CreatePackageForSystemExtract(ElementNameHelper.CreateNewDefaultName((IBaseElement)package, ClonePackageName, ClonePackageName));
+                    parentClone = package.CreatePackageForSystemExtract(ElementNameHelper.CreateNewDefaultName(package, ClonePackageName, ClonePackageName));
                     ClonesPackages.Add(package, parentClone);
                 }
                 package.MoveElementTo(cloned, parentClone);

@@ -24,7 +24,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract {
                     // The prefix names the entry by its position, for example "DataMappings[2].",
                     // so warnings can point at the offending mapping. The counter goes up even for
                     // entries that are skipped, so the indices stay aligned with the list.
-                    var refPrefix = ((IBaseDescriptor)sysMap.DataMappings).GetGuiPropertyName + '[' +
+                    var refPrefix = sysMap.DataMappings.GetGuiPropertyName + '[' +
                                     mapCounter++ + "].";
 
                     var dataElementRefDescriptor = dataMap.GetDataElementRefDescriptor();

@@ -8,6 +8,7 @@ using St4mpa = torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.Fibex.Fibe
 using Stnm = torneTec.SystemDesk.DomainModel.AUTOSAR.SystemTemplate.NetworkManagement;
 using torneTec.SystemDesk.Core;
 using torneTec.SystemDesk.Entities.EntityFoundation.Core;
+using torneTec.SystemDesk.DomainModel.EntityFoundation.Core;
 using torneTec.SystemDesk.Components.SystemExtract.Internal;
 using torneTec.SystemDesk.Components.SystemExtract.Messages;
 
@@ -399,7 +400,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
         /// <param name="ecusToExport">The ecus, the ports should belong to in order to be saved.</param>
         /// <param name="embrace">Marks the ecus of the remaining ports as needed.</param>
         /// <returns><b>true</b> if the triggering was removed, otherwise <b>false</b>.</returns>
-        private bool TryRemoveCommPortsAndTriggering(torneTec.SystemDesk.DomainModel.EntityFoundation.Core.IBaseElement triggering, IList<Sf.ICommConnectorPort> portRefs, IList<Sf.IEcuInstance> ecusToExport, Action<Sf.IFibexElement> embrace)
+        private bool TryRemoveCommPortsAndTriggering(IBaseElement triggering, IList<Sf.ICommConnectorPort> portRefs, IList<Sf.IEcuInstance> ecusToExport, Action<Sf.IFibexElement> embrace)
         {
             // Set when at least one port reference was removed.
             bool mustGo = false;

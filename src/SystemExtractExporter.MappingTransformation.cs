@@ -255,7 +255,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
             // A null value, a null dictionary, or a value with no entry leaves the target
             // unchanged and still counts as success. Only an entry that maps to null or to a
             // deleted element fails.
-            TDict? value = (TDict?)descriptor.Value;
+            TDict? value = descriptor.Value;
             if (value != null && replaced != null && replaced.ContainsKey(value))
             {
                 TDict? replacedValue = replaced[value];

@@ -39,10 +39,9 @@ namespace torneTec.SystemDesk.Components.SystemExtract.Messages
         {
             RawMessage message = CreateNoECUsFound();
             string resultMsgpart1;
-            string resultMsgpart2;
 
             // Only the first name part is used; the second out value is discarded.
-            ElementNameHelper.GetMessageInfos(System, out resultMsgpart1, out resultMsgpart2);
+            ElementNameHelper.GetMessageInfos(System, out resultMsgpart1, out _);
             message.AddParameter(Core.Enumerations.LinkType.Entity, System, resultMsgpart1);
             return message;
         }
@@ -69,9 +68,8 @@ namespace torneTec.SystemDesk.Components.SystemExtract.Messages
         {
             RawMessage message = CreatePreparingSystemExtractMessage();
             string resultMsgpart1;
-            string resultMsgpart2;
 
-            ElementNameHelper.GetMessageInfos(system, out resultMsgpart1, out resultMsgpart2);
+            ElementNameHelper.GetMessageInfos(system, out resultMsgpart1, out _);
             message.AddParameter(Core.Enumerations.LinkType.Entity, system, resultMsgpart1);
             return message;
         }
@@ -131,8 +129,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract.Messages
         {
             RawMessage message = CreateSystemExtractWarningMessage();
             string resultMsgpart1;
-            string resultMsgpart2;
-            ElementNameHelper.GetMessageInfos(entity, out resultMsgpart1, out resultMsgpart2);
+            ElementNameHelper.GetMessageInfos(entity, out resultMsgpart1, out _);
             message.AddParameter(Core.Enumerations.LinkType.Entity, entity, resultMsgpart1);
             message.AddParameter(MessageHelper.ParameterLinkItem.Create(Core.Enumerations.LinkType.None, property, null));
             message.AddParameter(MessageHelper.ParameterLinkItem.Create(Core.Enumerations.LinkType.None, AccessErrorMsg, null));

@@ -110,8 +110,8 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation.EntityDescriptors
         protected TC SetNew<TC>() where TC : class
         {
             var created = Entity.CreateFor(typeof(TC));
-            Set((T)(object)created);
-            return (TC)(object)created;
+            Set((T)created);
+            return (TC)created;
         }
 
         internal override void AddEntity(Entity e) => Set((T)(object)e);
@@ -182,8 +182,8 @@ namespace torneTec.SystemDesk.DomainModel.EntityFoundation.EntityDescriptors
             var created = Entity.CreateFor(typeof(TC));
             if (created is Entity.IHasShortName named)
                 named.ShortName.Set(ElementNameHelper.CreateNewDefaultName(OwnerElement, created.GetType().Name, created.GetType().Name));
-            Add((T)(object)created);
-            return (TC)(object)created;
+            Add((T)created);
+            return (TC)created;
         }
 
         public T AddNew() => AddNew<T>();
