@@ -196,7 +196,7 @@ namespace torneTec.SystemDesk.Components.SystemExtract
 
 
 
-            // check relationships, e.g. gateways - which connect an ecu instance and a connector (part 1)
+            // check relationships, e.g. gateways - which connect an ecu instance and a connector
             foreach (var fibExElm in SysExtract.FibexElements.ToArray())
             {
                 // Iterates a snapshot array because entries are deleted in this loop.

@@ -9,7 +9,7 @@ using static SystemExtract.Tests.Host;
 
 namespace SystemExtract.Tests
 {
-    /// <summary>The rules the jobs rest on, related cases grouped.</summary>
+    /// <summary>The rules the use cases rest on, related cases grouped.</summary>
     public class RuleTests
     {
         const string DialogTitle = "== Export System Extract ==";

@@ -12,8 +12,8 @@ using static SystemExtract.Tests.Host;
 
 namespace SystemExtract.Tests
 {
-    /// <summary>One test for each job of the component.</summary>
-    public class JobTests
+    /// <summary>One test for each use case of the component.</summary>
+    public class UseCaseTests
     {
         [Fact]
         public void LoadingTheComponentPublishesItsPart()
