@@ -69,16 +69,16 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     continue;
                 }
 
-                var srcDescr = replacedConn.ProviderIref.Value;
-                var snkDescr = replacedConn.RequesterIref.Value;
+                var srcIref = replacedConn.ProviderIref.Value;
+                var snkIref = replacedConn.RequesterIref.Value;
 
-                if (srcDescr == null || snkDescr == null)
+                if (srcIref == null || snkIref == null)
                 {
                     continue;
                 }
 
-                var source = srcDescr.TargetPPortRef.Value;
-                var sink = snkDescr.TargetRPortRef.Value;
+                var source = srcIref.TargetPPortRef.Value;
+                var sink = snkIref.TargetRPortRef.Value;
 
                 if (source == null || sink == null)
                 {
@@ -98,10 +98,10 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                     var srcIntf = srcInterface as ISenderReceiverInterface;
                     var snkIntf = snkInterface as ISenderReceiverInterface;
 
-                    var origSrcDsc = conn.ProviderIref.Value;
-                    var origSnkDsc = conn.RequesterIref.Value;
-                    var origSrc = origSrcDsc.TargetPPortRef.Value;
-                    var origSnk = origSnkDsc.TargetRPortRef.Value;
+                    var origSrcIref = conn.ProviderIref.Value;
+                    var origSnkIref = conn.RequesterIref.Value;
+                    var origSrc = origSrcIref.TargetPPortRef.Value;
+                    var origSnk = origSnkIref.TargetRPortRef.Value;
 
                     if (origSrc != null && origSnk != null)
                     {
@@ -118,8 +118,8 @@ namespace torneTec.SystemDesk.Components.SystemExtract
                             // it later.
                             Dictionary<string, Tuple<string, ISet<IDataMapping>?>> rDEs = new Dictionary<string, Tuple<string, ISet<IDataMapping>?>>();
                             Dictionary<string, Tuple<string, ISet<IDataMapping>?>> pDEs = new Dictionary<string, Tuple<string, ISet<IDataMapping>?>>();
-                            var srcCtx = origSrcDsc.ContextComponentRef.Value;
-                            var snkCtx = origSnkDsc.ContextComponentRef.Value;
+                            var srcCtx = origSrcIref.ContextComponentRef.Value;
+                            var snkCtx = origSnkIref.ContextComponentRef.Value;
 
                             if (srcCtx != null && snkCtx != null)
                             {
@@ -268,11 +268,11 @@ namespace torneTec.SystemDesk.Components.SystemExtract
 
             foreach (var mapping in dataMappings)
             {
-                var descr = mapping.GetDataElementRefDescriptor().Value;
+                var dataElementRef = mapping.GetDataElementRefDescriptor().Value;
 
-                if (descr != null && descr.TargetDataPrototypeRef.Value != null)
+                if (dataElementRef != null && dataElementRef.TargetDataPrototypeRef.Value != null)
                 {
-                    var dataElemName = descr.TargetDataPrototypeRef.Value.ShortName.Value;
+                    var dataElemName = dataElementRef.TargetDataPrototypeRef.Value.ShortName.Value;
 
                     // Entries without a mapping set are tracked by name only and collect no
                     // mappings.
